@@ -1,0 +1,17 @@
+namespace UltimateServerControl.Core.Commands.Admin
+{
+    [Attributes("addadmin", CommandPacketType.AddAdminList, "Add a Steam ID to the admin list")]
+    public class AddAdmin(object locale) : Command(locale)
+    {
+
+        public override Result Execute(string[] args)
+        {
+            if (args.Length != 1) return BadCommand();
+
+            var key = args[0];
+            ZNet.instance.m_adminList.Add(key);
+
+            return Result.Successful("Added " + key + " to Adminlist");
+        }
+    }
+}

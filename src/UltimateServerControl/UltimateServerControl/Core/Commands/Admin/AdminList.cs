@@ -1,0 +1,15 @@
+using System.Linq;
+
+namespace UltimateServerControl.Core.Commands.Admin
+{
+    [Attributes("adminlist", CommandPacketType.AdminList, "Display all admin Steam IDs")]
+    public class AdminList(object locale) : Command(locale)
+    {
+
+        public override Result Execute(string[] args)
+        {
+            var adminList = ZNet.instance.m_adminList.GetList().Aggregate("", (current, id) => current + "\n" + id);
+            return Result.Successful("Adminlist:" + adminList);
+        }
+    }
+}

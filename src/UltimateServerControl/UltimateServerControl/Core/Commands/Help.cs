@@ -1,0 +1,59 @@
+using System.Linq;
+using System.Reflection;
+using System.Text;
+
+namespace UltimateServerControl.Core.Commands
+{
+    [Attributes("help", CommandPacketType.Help, "Displays information about available commands")]
+    public class Help(object locale) : Command(locale)
+    {
+        public override Result Execute(string[] args)
+        {
+            if (args.Length != 0)
+                return GetDetailedHelp(args[0]);
+
+            if (Registry == null) return Result.Failed("Registry not initialized");
+
+            var b = new StringBuilder();
+            b.AppendLine("Available Commands:");
+            b.AppendLine();
+
+            foreach (var name in Registry.Names.Distinct().OrderBy(name => name))
+            {
+                if (!Registry.Map.TryGetValueByKey1(name, out var type)) continue;
+
+                var attr = type.GetCustomAttribute<Attributes>();
+                if (attr == null || name != attr.Name)
+                    continue;
+
+                b.AppendLine(attr.Name + ": " + attr.Description);
+                if (attr.Aliases is { Length: > 0 }) b.AppendLine("    Aliases: " + string.Join(", ", attr.Aliases));
+            }
+
+            b.AppendLine();
+            b.AppendLine("Use 'help <command>' for more information on a specific command.");
+
+            return Result.Successful(b.ToString());
+        }
+
+        private Result GetDetailedHelp(string commandName)
+        {
+            if (Registry == null || !Registry.Map.TryGetValueByKey1(commandName, out var type)) return BadCommand();
+
+            var attr = type.GetCustomAttribute<Attributes>();
+            if (attr == null) return Result.Failed("No help available for command: " + commandName);
+
+            var b = new StringBuilder();
+            b.AppendLine("Command: " + attr.Name);
+            b.AppendLine("Description: " + attr.Description);
+
+            if (attr.Aliases is { Length: > 0 }) b.AppendLine("Aliases: " + string.Join(", ", attr.Aliases));
+
+            b.AppendLine();
+            b.AppendLine("Usage:");
+            b.AppendLine("  " + attr.Name + " [parameters]");
+
+            return Result.Successful(b.ToString());
+        }
+    }
+}
