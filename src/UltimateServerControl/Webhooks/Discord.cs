@@ -11,7 +11,7 @@ using BepInEx.Configuration;
 using fastJSON;
 using HarmonyLib;
 using UnityEngine;
-using static UltimateServerControlPlugin;
+using static UltimateServerControl.UltimateServerControlPlugin;
 
 namespace UltimateServerControl.Webhooks;
 
@@ -106,7 +106,7 @@ public static class Discord
     // Split anything that would blow past the 2000-char Basic limit.
     // Each chunk is sent as its own POST, with a brief pause between chunks.
     const int BasicLimit = 1950; // leave room for the prefix
-    var parts = SplitForLimit(Clamp(message, BasicLimit), BasicLimit);
+    var parts = SplitForLimit(message, BasicLimit);
 
     for (int i = 0; i < parts.Count; i++)
     {

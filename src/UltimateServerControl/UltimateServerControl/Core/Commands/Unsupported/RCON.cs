@@ -1,5 +1,6 @@
 using System.Text;
 using System.Threading;
+using HarmonyLib;
 using UnityEngine;
 
 namespace UltimateServerControl.Core.Commands.Unsupported
@@ -16,6 +17,16 @@ namespace UltimateServerControl.Core.Commands.Unsupported
             lock (_lock)
             {
                 _capturedOutput?.AppendLine(text);
+            }
+        }
+
+        // Hands each line the game console writes to CaptureOutput
+        [HarmonyPatch(typeof(Terminal), nameof(Terminal.AddString), typeof(string))]
+        internal static class TerminalOutput
+        {
+            private static void Postfix(string text)
+            {
+                CaptureOutput(text);
             }
         }
 
