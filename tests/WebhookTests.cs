@@ -146,9 +146,9 @@ public class WebhookTests
     {
         var hook = Hook("burst");
         for (var i = 0; i < 7; i++) Host.Run("shout Bob burst " + i);
-        Thread.Sleep(4000);
-        var posts = Posts(hook);
-        Assert.Equal(6, posts.Length);
+        var posts = Posts(hook, 6);
+        Thread.Sleep(500);
+        Assert.Equal(6, Posts(hook).Length);
         Assert.True(posts[5].At - posts[0].At >= TimeSpan.FromSeconds(1.9));
     }
 
@@ -165,6 +165,7 @@ public class WebhookTests
         Assert.Equal(before + 1, Posts(SecondHook).Length);
         var message = posts[before].Message;
         Assert.Equal("Second", (string)message["username"]);
+        Assert.Equal("https://media.example/icons/Avatar.png", (string)message["avatar_url"]);
         Assert.Equal("💾 **World saved**", (string)message["embeds"]![0]!["description"]);
         Assert.Equal("ServerSave Event", (string)message["embeds"]![0]!["title"]);
     }

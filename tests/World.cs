@@ -59,7 +59,11 @@ public static class World
         Posts("/api/webhooks/1/start", 2);
     }
 
-    public static Result Run(string command, params string[] args) => Registry.Run(command, args);
+    // On the game's main thread, as the plugin runs its commands.
+    public static Result Run(string command, params string[] args)
+    {
+        lock (UnityEngine.MonoBehaviour.MainThread) return Registry.Run(command, args);
+    }
 
     public static int Mark
     {

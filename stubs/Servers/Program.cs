@@ -174,7 +174,9 @@ public sealed class StandInServer
             posts.RemoveAll(t => now - t > RateWindow);
             if (posts.Count >= RateLimit)
             {
-                var retry = (int)Math.Ceiling((posts[0] + RateWindow - now).TotalSeconds);
+                // Whole seconds, with a margin past the moment the oldest post leaves the window.
+                var retry = (int)Math.Ceiling((posts[0] + RateWindow - now).TotalSeconds + 0.1);
+                Console.WriteLine($"[discord {request.Path[14..]}] 429, retry after {retry} s");
                 return (429, $"{{\"message\":\"You are being rate limited.\",\"retry_after\":{retry}}}", $"Retry-After: {retry}\r\n");
             }
             posts.Add(now);

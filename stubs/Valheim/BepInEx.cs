@@ -72,7 +72,6 @@ namespace BepInEx.Logging
 
     public class ManualLogSource(string sourceName)
     {
-        public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);
 

@@ -29,8 +29,6 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject;
-
-        public T GetComponent<T>() => gameObject.GetComponent<T>();
     }
 
     public class GameObject : Object

@@ -67,7 +67,6 @@ public class SyncedList
     }
 
     public void Remove(string s) => m_list.Remove(s);
-    public bool Contains(string s) => m_list.Contains(s);
     public List<string> GetList() => new(m_list);
 }
 
