@@ -151,7 +151,7 @@ public class CommandTests
     public void Give_stacks_stackable_items_and_counts_out_others()
     {
         Assert.Equal("Gave 30 Wood to Bob", Run("give", "Bob", "Wood", "30", "1").Message);
-        Assert.Equal(30, Assert.Single(Objects("Wood")).GetInt("stack"));
+        Assert.Equal(30f, Assert.Single(Objects("Wood")).GetFloat("stack"));
         Run("give", "Bob", "SwordIron", "3", "2");
         Assert.Equal(3, Objects("SwordIron").Length);
         Assert.All(Objects("SwordIron"), z => Assert.Equal(150f, z.GetFloat("durability")));
@@ -165,7 +165,7 @@ public class CommandTests
         Assert.Equal("Spawned 3 Boar at (50.00, 30.00, 50.00)", Run("spawn", "Boar", "50", "30", "50", "3", "2").Message);
         var boars = Objects("Boar");
         Assert.Equal(3, boars.Length);
-        Assert.All(boars, z => Assert.Equal(2, z.GetInt("level")));
+        Assert.All(boars, z => Assert.Equal(2f, z.GetFloat("level")));
         Assert.All(boars, z => Assert.InRange(z.m_position.x, 46f, 54f));
         Assert.Equal("Cannot get prefab: Nothing", Run("spawn", "Nothing", "1", "2", "3", "1", "1").Message);
     }

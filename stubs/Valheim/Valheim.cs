@@ -148,9 +148,6 @@ public class ZDO
     public float GetFloat(string name, float defaultValue = 0f) =>
         m_values.TryGetValue(name.GetStableHashCode(), out var v) ? Convert.ToSingle(v) : defaultValue;
 
-    public int GetInt(string name, int defaultValue = 0) =>
-        m_values.TryGetValue(name.GetStableHashCode(), out var v) ? Convert.ToInt32(v) : defaultValue;
-
     public long GetLong(string name, long defaultValue = 0L) => GetLong(name.GetStableHashCode(), defaultValue);
 
     public long GetLong(int hash, long defaultValue = 0L) =>
