@@ -51,10 +51,11 @@ public sealed class StandInServer
         request.CertificateExtensions.Add(names.Build());
         var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
         _certificate = X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pkcs12), null);
-        File.WriteAllText(pemPath, certificate.ExportCertificatePem());
 
         _listener = new TcpListener(IPAddress.Loopback, port);
         _listener.Start();
+        // Written once listening: start.sh waits for this file.
+        File.WriteAllText(pemPath, certificate.ExportCertificatePem());
         _ = Task.Run(AcceptLoop);
     }
 
