@@ -64,9 +64,11 @@ public class PluginTests
     {
         var mark = Mark;
         var unknown = Guid.NewGuid().ToString();
-        Config.Servers!.Value = unknown;
+        Config.Servers!.Value = unknown + "," + ServerId;
+        var answered = Server.Queue(ServerId, (int)CommandPacketType.AcceptServer, []);
         Thread.Sleep(3000);
         Assert.Equal(1, Count($"USC API returned 404 for server {unknown}", mark));
+        Assert.Contains(Server.Responses, r => r.ID == answered);
 
         Config.Servers.Value = ServerId;
         Config.ApiKey!.Value = "wrong-key";

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using UltimateServerControl.FakePlayer;
 using UltimateServerControl.Webhooks;
 using Xunit;
 using static Tests.World;
@@ -50,6 +53,10 @@ public class WebhookTests
         var hook = Hook("saychat");
         var cfg = WebhookConfigs.Get(1)!;
         Run("saychat", "None", "Admin", "first");
+        var fakes = (List<FakePlayerInfo>)typeof(FakePlayerAPI).GetField("Players", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+        fakes.AddRange([new(), new() { UserInfo = { UserId = new("Steam_76561198000000001") } }]);
+        Host.Run("shout Bob from a second fake player");
+        fakes.Clear();
         Thread.Sleep(1000);
         Assert.Empty(Posts(hook));
 

@@ -76,9 +76,7 @@ public class Events
         // forwarded when the SayChatWebhook config is enabled.
         bool isFromFakePlayer = sender != null
             && FakePlayerAPI.GetPlayerCount() > 0
-            && FakePlayerAPI.GetAllPlayers().FirstOrDefault() is var firstFake
-            && firstFake != null
-            && sender.UserId.Equals(firstFake.UserInfo.UserId);
+            && FakePlayerAPI.GetAllPlayers().Select(fake => fake?.UserInfo.UserId).Contains(sender.UserId);
 
         if (isFromFakePlayer
             || (sender != null && string.IsNullOrEmpty(sender.UserId.ToString())))

@@ -205,14 +205,14 @@ public class UltimateServerControlPlugin : BaseUnityPlugin
                                 _queue.Enqueue(t);
                             break;
                         }
-                        case 429: return;
+                        case 429: break;
                         case 401:
                         case 403:
                             WarnOnce("auth:" + guid, $"USC API rejected (auth) for server {guid} — check your API key.");
-                            return;
-                        case 404: WarnOnce("404:" + guid, $"USC API returned 404 for server {guid} — server id may be wrong."); return;
-                        case 402: return;
-                        default: return;
+                            break;
+                        case 404: WarnOnce("404:" + guid, $"USC API returned 404 for server {guid} — server id may be wrong."); break;
+                        case 402: break;
+                        default: break;
                     }
                 }
             }
