@@ -65,15 +65,15 @@ public class PluginTests
         var mark = Mark;
         var unknown = Guid.NewGuid().ToString();
         Config.Servers!.Value = unknown + "," + ServerId;
+        Until(() => Count($"USC API returned 404 for server {unknown}", mark) > 0);
         var answered = Server.Queue(ServerId, (int)CommandPacketType.AcceptServer, []);
-        Thread.Sleep(3000);
+        Until(() => Server.Responses.Any(r => r.ID == answered), 15);
         Assert.Equal(1, Count($"USC API returned 404 for server {unknown}", mark));
-        Assert.Contains(Server.Responses, r => r.ID == answered);
 
         Config.Servers.Value = ServerId;
         Config.ApiKey!.Value = "wrong-key";
         var id = Server.Queue(ServerId, (int)CommandPacketType.AcceptServer, []);
-        Thread.Sleep(3000);
+        Thread.Sleep(6500);
         Config.ApiKey.Value = ApiKey;
         Assert.Equal(1, Count($"USC API rejected (auth) for server {ServerId}", mark));
         Assert.DoesNotContain(Server.Responses, r => r.ID == id);
