@@ -200,9 +200,9 @@ public class UltimateServerControlPlugin : BaseUnityPlugin
                         case 200:
                         {
                             var body = await httpResponse.Content.ReadAsStringAsync();
-                            var packet = fastJSON.JSON.ToObject<List<CommandPacket>>(body);
-                            foreach (var t in packet)
-                                _queue.Enqueue(t);
+                            var packets = fastJSON.JSON.ToObject<List<CommandPacket>>(body);
+                            foreach (var packet in packets)
+                                _queue.Enqueue(packet);
                             break;
                         }
                         case 429: break;

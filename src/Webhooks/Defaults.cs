@@ -57,8 +57,8 @@ public static class Defaults
         _ => "https://media.example/icons/Avatar.png"
     };
 
-    public static string Thumbnail(WebhookEvents b) => "";
-    public static string Image(WebhookEvents b) => "";
+    public static string Thumbnail(WebhookEvents ev) => "";
+    public static string Image(WebhookEvents ev) => "";
 
     /// <summary>
     /// Stable section index per event — 1..11 in WebhookEvents declaration order.

@@ -284,12 +284,12 @@ public static class Discord
 
     var parts = new List<string>();
     int total = (int)Math.Ceiling(message.Length / (double)limit);
-    int start = 1;
+    int part = 1;
     for (int pos = 0; pos < message.Length; pos += limit)
     {
       int len = Math.Min(limit, message.Length - pos);
-      parts.Add($"[Part {start}/{total}] {message.Substring(pos, len)}");
-      start++;
+      parts.Add($"[Part {part}/{total}] {message.Substring(pos, len)}");
+      part++;
     }
     return parts;
   }

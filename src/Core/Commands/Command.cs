@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace UltimateServerControl.Core.Commands
 {
-    public abstract class Command(object locale)
+    public abstract class Command(object plugin)
     {
         public Registry? Registry { get; set; }
 

@@ -5,7 +5,7 @@ using System.Text;
 namespace UltimateServerControl.Core.Commands
 {
     [Attributes("help", CommandPacketType.Help, "Displays information about available commands")]
-    public class Help(object locale) : Command(locale)
+    public class Help(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {
@@ -14,9 +14,9 @@ namespace UltimateServerControl.Core.Commands
 
             if (Registry == null) return Result.Failed("Registry not initialized");
 
-            var b = new StringBuilder();
-            b.AppendLine("Available Commands:");
-            b.AppendLine();
+            var builder = new StringBuilder();
+            builder.AppendLine("Available Commands:");
+            builder.AppendLine();
 
             foreach (var name in Registry.Names.Distinct().OrderBy(name => name))
             {
@@ -26,14 +26,14 @@ namespace UltimateServerControl.Core.Commands
                 if (attr == null || name != attr.Name)
                     continue;
 
-                b.AppendLine(attr.Name + ": " + attr.Description);
-                if (attr.Aliases is { Length: > 0 }) b.AppendLine("    Aliases: " + string.Join(", ", attr.Aliases));
+                builder.AppendLine(attr.Name + ": " + attr.Description);
+                if (attr.Aliases is { Length: > 0 }) builder.AppendLine("    Aliases: " + string.Join(", ", attr.Aliases));
             }
 
-            b.AppendLine();
-            b.AppendLine("Use 'help <command>' for more information on a specific command.");
+            builder.AppendLine();
+            builder.AppendLine("Use 'help <command>' for more information on a specific command.");
 
-            return Result.Successful(b.ToString());
+            return Result.Successful(builder.ToString());
         }
 
         private Result GetDetailedHelp(string commandName)
@@ -43,17 +43,17 @@ namespace UltimateServerControl.Core.Commands
             var attr = type.GetCustomAttribute<Attributes>();
             if (attr == null) return Result.Failed("No help available for command: " + commandName);
 
-            var b = new StringBuilder();
-            b.AppendLine("Command: " + attr.Name);
-            b.AppendLine("Description: " + attr.Description);
+            var builder = new StringBuilder();
+            builder.AppendLine("Command: " + attr.Name);
+            builder.AppendLine("Description: " + attr.Description);
 
-            if (attr.Aliases is { Length: > 0 }) b.AppendLine("Aliases: " + string.Join(", ", attr.Aliases));
+            if (attr.Aliases is { Length: > 0 }) builder.AppendLine("Aliases: " + string.Join(", ", attr.Aliases));
 
-            b.AppendLine();
-            b.AppendLine("Usage:");
-            b.AppendLine("  " + attr.Name + " [parameters]");
+            builder.AppendLine();
+            builder.AppendLine("Usage:");
+            builder.AppendLine("  " + attr.Name + " [parameters]");
 
-            return Result.Successful(b.ToString());
+            return Result.Successful(builder.ToString());
         }
     }
 }

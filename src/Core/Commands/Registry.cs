@@ -13,11 +13,11 @@ namespace UltimateServerControl.Core.Commands
     {
         internal readonly BiDictionary<string, CommandPacketType, Type> Map = new(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<Type, Command> _instances = new();
-        private readonly object _locale;
+        private readonly object _plugin;
 
-        public Registry(object locale)
+        public Registry(object plugin)
         {
-            _locale = locale;
+            _plugin = plugin;
             RegisterCommands();
         }
 
@@ -34,7 +34,7 @@ namespace UltimateServerControl.Core.Commands
                         var name = attr?.Name ?? type.Name.Replace(nameof(Command), string.Empty);
                         var id = attr?.Id ?? CommandPacketType.None;
 
-                        var instance = (Command)Activator.CreateInstance(type, _locale);
+                        var instance = (Command)Activator.CreateInstance(type, _plugin);
                         instance!.Registry = this;
                         _instances[type] = instance;
 
@@ -78,7 +78,7 @@ namespace UltimateServerControl.Core.Commands
                     return cmd.Execute(args);
 
                 // lazy create if missing
-                var created = (Command)Activator.CreateInstance(type, _locale);
+                var created = (Command)Activator.CreateInstance(type, _plugin);
                 created!.Registry = this;
                 _instances[type] = created;
                 return created.Execute(args);

@@ -6,14 +6,14 @@ using UnityEngine;
 namespace UltimateServerControl.Core.Commands
 {
     [Attributes("removeobjects", CommandPacketType.RemoveObjects, "Remove objects by prefab name and creator ID")]
-    public class RemoveObjects(object locale) : Command(locale)
+    public class RemoveObjects(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {
             if (args.Length != 2) return BadCommand();
 
             var message = string.Empty;
-            var prefabName = args[0].GetStableHashCode();
+            var prefabHash = args[0].GetStableHashCode();
             long CreatorID;
             if (!long.TryParse(args[1], out CreatorID))
                 return BadCommand();
@@ -24,7 +24,7 @@ namespace UltimateServerControl.Core.Commands
                     for (var index = 0; index < list.Count; ++index)
                     {
                         var zdo = list[index];
-                        if (zdo.GetPrefab() == prefabName) zdos.Add(zdo);
+                        if (zdo.GetPrefab() == prefabHash) zdos.Add(zdo);
                     }
 
             if (CreatorID != 0L)

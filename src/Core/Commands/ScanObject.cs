@@ -4,35 +4,35 @@ using UltimateServerControl.Webhooks;
 namespace UltimateServerControl.Core.Commands
 {
     [Attributes("scanobject", CommandPacketType.ScanObject, "Scan for objects by prefab name")]
-    public class ScanObject(object locale) : Command(locale)
+    public class ScanObject(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {
             if (args.Length != 1) return BadCommand();
 
-            var dictionary = new Dictionary<long, int>();
-            var prefab = args[0].GetStableHashCode();
+            var quantityByCreator = new Dictionary<long, int>();
+            var prefabHash = args[0].GetStableHashCode();
 
             foreach (var list in ZDOMan.instance.m_objectsBySector)
                 if (list != null)
                     for (var index = 0; index < list.Count; ++index)
                     {
                         var zdo = list[index];
-                        if (zdo.GetPrefab() == prefab)
+                        if (zdo.GetPrefab() == prefabHash)
                         {
                             var creatorId = zdo.GetLong(ZDOVars.s_creator);
                             if (creatorId != 0L)
                             {
-                                if (!dictionary.ContainsKey(creatorId)) dictionary[creatorId] = 0;
-                                ++dictionary[creatorId];
+                                if (!quantityByCreator.ContainsKey(creatorId)) quantityByCreator[creatorId] = 0;
+                                ++quantityByCreator[creatorId];
                             }
                         }
                     }
 
             var text = args[0] + "'s:\n";
-            if (dictionary.Count == 0) return Result.Successful(text);
+            if (quantityByCreator.Count == 0) return Result.Successful(text);
 
-            foreach (var keyValuePair in dictionary) text += $"Creator ID: {keyValuePair.Key} - Quantity: {keyValuePair.Value}\n";
+            foreach (var keyValuePair in quantityByCreator) text += $"Creator ID: {keyValuePair.Key} - Quantity: {keyValuePair.Value}\n";
 
             return Result.Successful(text);
         }

@@ -1,7 +1,7 @@
 namespace UltimateServerControl.Core.Commands.Admin
 {
     [Attributes("addadmin", CommandPacketType.AddAdminList, "Add a Steam ID to the admin list")]
-    public class AddAdmin(object locale) : Command(locale)
+    public class AddAdmin(object plugin) : Command(plugin)
     {
 
         public override Result Execute(string[] args)

@@ -3,7 +3,7 @@ using System.Linq;
 namespace UltimateServerControl.Core.Commands.Admin
 {
     [Attributes("adminlist", CommandPacketType.AdminList, "Display all admin Steam IDs")]
-    public class AdminList(object locale) : Command(locale)
+    public class AdminList(object plugin) : Command(plugin)
     {
 
         public override Result Execute(string[] args)

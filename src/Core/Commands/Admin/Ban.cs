@@ -1,7 +1,7 @@
 namespace UltimateServerControl.Core.Commands.Admin
 {
     [Attributes("ban", CommandPacketType.Ban, "Bans a player from the server")]
-    public class Ban(object locale) : Command(locale)
+    public class Ban(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

@@ -3,7 +3,7 @@ using System.Linq;
 namespace UltimateServerControl.Core.Commands.Admin
 {
     [Attributes("banlist", CommandPacketType.BanList, "Shows the list of banned players", "bl")]
-    public class BanList(object locale) : Command(locale)
+    public class BanList(object plugin) : Command(plugin)
     {
 
         public override Result Execute(string[] args)

@@ -1,7 +1,7 @@
 namespace UltimateServerControl.Core.Commands.Admin
 {
     [Attributes("bansteamid", CommandPacketType.BanSteamID, "Ban a player by Steam ID")]
-    public class BanSteamID(object locale) : Command(locale)
+    public class BanSteamID(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

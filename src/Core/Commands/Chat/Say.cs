@@ -3,7 +3,7 @@ using UnityEngine;
 namespace UltimateServerControl.Core.Commands.Chat
 {
     [Attributes("say", CommandPacketType.Say, "Broadcasts a message to all players")]
-    public class Say(object locale) : Command(locale)
+    public class Say(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

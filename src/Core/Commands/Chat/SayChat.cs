@@ -6,7 +6,7 @@ using UnityEngine;
 namespace UltimateServerControl.Core.Commands.Chat
 {
     [Attributes("saychat", CommandPacketType.SayChat, "Send a message to the chat", "chat")]
-    public class SayChat(object locale) : Command(locale)
+    public class SayChat(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace UltimateServerControl.Core.Commands.Events
 {
     [Attributes("startevent", CommandPacketType.StartEvent, "Start a random event at specified coordinates")]
-    public class StartEvent(object locale) : Command(locale)
+    public class StartEvent(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace UltimateServerControl.Core.Commands.Events
 {
     [Attributes("stopevent", CommandPacketType.StopEvent, "Stop the currently running event")]
-    public class StopEvent(object locale) : Command(locale)
+    public class StopEvent(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

@@ -1,7 +1,7 @@
 namespace UltimateServerControl.Core.Commands.GlobalKeys
 {
     [Attributes("addglobalkey", CommandPacketType.AddGlobalKey, "Add a global key")]
-    public class AddGlobalKey(object locale) : Command(locale)
+    public class AddGlobalKey(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

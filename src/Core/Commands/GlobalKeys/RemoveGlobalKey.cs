@@ -1,7 +1,7 @@
 namespace UltimateServerControl.Core.Commands.GlobalKeys
 {
     [Attributes("removeglobalkey", CommandPacketType.RemoveGlobalKey, "Remove a global key")]
-    public class RemoveGlobalKey(object locale) : Command(locale)
+    public class RemoveGlobalKey(object plugin) : Command(plugin)
     {
 
         public override Result Execute(string[] args)

@@ -1,7 +1,7 @@
 namespace UltimateServerControl.Core.Commands.GlobalKeys
 {
     [Attributes("showglobalkeys", CommandPacketType.ShowGlobalKeys, "Display all global keys", "globalkeys")]
-    public class ShowGlobalKeys(object locale) : Command(locale)
+    public class ShowGlobalKeys(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

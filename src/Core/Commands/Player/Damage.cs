@@ -3,7 +3,7 @@ using UnityEngine;
 namespace UltimateServerControl.Core.Commands.Player
 {
     [Attributes("damage", CommandPacketType.Damage, "Deals damage to a player")]
-    public class Damage(object locale) : Command(locale)
+    public class Damage(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace UltimateServerControl.Core.Commands.Player
 {
     [Attributes("give", CommandPacketType.Give, "Gives an item to a player")]
-    public class Give(object locale) : Command(locale)
+    public class Give(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

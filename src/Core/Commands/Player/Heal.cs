@@ -3,7 +3,7 @@ using UnityEngine;
 namespace UltimateServerControl.Core.Commands.Player
 {
     [Attributes("heal", CommandPacketType.Heal, "Heals a player")]
-    public class Heal(object locale) : Command(locale)
+    public class Heal(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace UltimateServerControl.Core.Commands.Player
 {
     [Attributes("position", CommandPacketType.Position, "Shows the position of a player", "pos")]
-    public class Position(object locale) : Command(locale)
+    public class Position(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

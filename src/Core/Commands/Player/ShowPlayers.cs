@@ -3,23 +3,23 @@ using System.Collections.Generic;
 namespace UltimateServerControl.Core.Commands.Player
 {
     [Attributes("players", CommandPacketType.ShowPlayers, "Shows a list of players on the server", "list", "showplayers")]
-    public class ShowPlayers(object locale) : Command(locale)
+    public class ShowPlayers(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {
             var list = new List<string>();
             foreach (var peer in ZNet.instance.m_peers)
             {
-                var zDo = ZDOMan.instance.GetZDO(peer.m_characterID);
-                if (zDo != null)
+                var zdo = ZDOMan.instance.GetZDO(peer.m_characterID);
+                if (zdo != null)
                 {
-                    var playerinfo =
+                    var playerInfo =
                         "\n" + peer.m_playerName + " (" +
                         "Position: " + ((int)peer.m_refPos.x).ToString() + " " + ((int)peer.m_refPos.y).ToString() + " " + ((int)peer.m_refPos.z).ToString() +
-                        "  Health: " + ((int)zDo.GetFloat("health")).ToString() + "/" + ((int)zDo.GetFloat("max_health")).ToString() +
+                        "  Health: " + ((int)zdo.GetFloat("health")).ToString() + "/" + ((int)zdo.GetFloat("max_health")).ToString() +
                         "  SteamID: " + peer.m_socket.GetHostName() +
-                        " CreatorID: " + zDo.GetLong("playerID", 0L).ToString() + ")";
-                    list.Add(playerinfo);
+                        " CreatorID: " + zdo.GetLong("playerID", 0L).ToString() + ")";
+                    list.Add(playerInfo);
                 }
             }
 

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace UltimateServerControl.Core.Commands.Player
 {
     [Attributes("spawn", CommandPacketType.Spawn, "Spawns objects or creatures in the world")]
-    public class Spawn(object locale) : Command(locale)
+    public class Spawn(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

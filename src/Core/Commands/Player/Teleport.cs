@@ -3,7 +3,7 @@ using UnityEngine;
 namespace UltimateServerControl.Core.Commands.Player
 {
     [Attributes("teleport", CommandPacketType.Teleport, "Teleports a player to a location", "tp")]
-    public class Teleport(object locale) : Command(locale)
+    public class Teleport(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

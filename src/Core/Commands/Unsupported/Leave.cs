@@ -1,7 +1,7 @@
 namespace UltimateServerControl.Core.Commands.Unsupported
 {
     [Attributes("leave", CommandPacketType.LEAVE, "Leave the server with a custom command")]
-    public class Leave(object locale) : Command(locale)
+    public class Leave(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace UltimateServerControl.Core.Commands.Unsupported
 {
     [Attributes("rcon", CommandPacketType.RCON, "Execute a console command via RCON")]
-    public class RCON(object locale) : Command(locale)
+    public class RCON(object plugin) : Command(plugin)
     {
         private static StringBuilder _capturedOutput;
         private static readonly object _lock = new();

@@ -1,7 +1,7 @@
 namespace UltimateServerControl.Core.Commands.WhiteList
 {
     [Attributes("addwhitelist", CommandPacketType.AddWhitelist, "Adds a player to the whitelist", "addwl")]
-    public class AddWhitelist(object locale) : Command(locale)
+    public class AddWhitelist(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

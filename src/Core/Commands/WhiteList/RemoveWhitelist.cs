@@ -1,7 +1,7 @@
 namespace UltimateServerControl.Core.Commands.WhiteList
 {
     [Attributes("removewhitelist", CommandPacketType.RemoveWhitelist, "Removes a player from the whitelist", "removewl")]
-    public class RemoveWhitelist(object locale) : Command(locale)
+    public class RemoveWhitelist(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {

@@ -3,7 +3,7 @@ using System.Linq;
 namespace UltimateServerControl.Core.Commands.WhiteList
 {
     [Attributes("whitelist", CommandPacketType.Whitelist, "Shows the list of whitelisted players")]
-    public class Whitelist(object locale) : Command(locale)
+    public class Whitelist(object plugin) : Command(plugin)
     {
         public override Result Execute(string[] args)
         {
