@@ -161,7 +161,7 @@ public class UltimateServerControlPlugin : BaseUnityPlugin
         if (responses.Count <= 0) return;
 
         var json = fastJSON.JSON.ToJSON(responses);
-        _ = System.Threading.Tasks.Task.Run(async () =>
+        _ = Task.Run(async () =>
         {
             try
             {
@@ -183,7 +183,7 @@ public class UltimateServerControlPlugin : BaseUnityPlugin
         if (string.IsNullOrWhiteSpace(Core.Config.ApiKey?.Value)) return;
         var serverList = Core.Config.Servers.Value;
         var apiKey = Core.Config.ApiKey?.Value ?? string.Empty;
-        _ = System.Threading.Tasks.Task.Run(async () =>
+        _ = Task.Run(async () =>
         {
             try
             {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace UltimateServerControl.Webhooks;
 
 /// <summary>
-/// Minimal Discord webhook payload — only the fields the bundled notify layer uses.
+/// Minimal Discord webhook payload — only the fields Discord.Send uses.
 /// </summary>
 internal sealed class DiscordPayload
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using BepInEx.Configuration;
 
 namespace UltimateServerControl.Webhooks;
@@ -8,14 +9,14 @@ namespace UltimateServerControl.Webhooks;
 /// </summary>
 public static class EventConfigs
 {
-    private static readonly System.Collections.Generic.Dictionary<string, EventConfig> All = new();
+    private static readonly Dictionary<string, EventConfig> All = new();
 
     public static void Initialize(ConfigFile config, int webhookCount)
     {
         // Generate every event for each webhook index.
         for (int idx = 1; idx <= webhookCount; idx++)
             foreach (WebhookEvents e in Enum.GetValues(typeof(WebhookEvents)))
-                if (e != 0)
+                if (e != WebhookEvents.None)
                     Bind(config, idx, e);
     }
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BepInEx.Configuration;
 using UnityEngine;
-using UltimateServerControl;
 
 namespace UltimateServerControl.Webhooks;
 
@@ -10,7 +9,7 @@ namespace UltimateServerControl.Webhooks;
 /// </summary>
 public static class WebhookConfigs
 {
-    public static ConfigEntry<int>? MaxWebhookCount { get; private set; } = null;
+    public static ConfigEntry<int>? MaxWebhookCount { get; private set; }
     private static readonly Dictionary<int, WebhookConfig> All = new();
 
     public static void Initialize(ConfigFile config)

@@ -54,7 +54,7 @@ namespace UltimateServerControl.Core.Commands.Chat
                 var fakePlayer = FakePlayerAPI.GetAllPlayers().FirstOrDefault();
                 if (fakePlayer != null)
                 {
-                    ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "ChatMessage", Vector3.zero, 2, fakePlayer.UserInfo, chatMessage);
+                    ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "ChatMessage", Vector3.zero, (int)Talker.Type.Shout, fakePlayer.UserInfo, chatMessage);
                     return;
                 }
             }
@@ -67,7 +67,7 @@ namespace UltimateServerControl.Core.Commands.Chat
                 userInfo.Name = servercfg.ServerPrefixText.Value;
             userInfo.UserId = new Splatform.PlatformUserID(""); // Empty ID
 
-            ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "ChatMessage", Vector3.zero, 2, userInfo, chatMessage);
+            ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "ChatMessage", Vector3.zero, (int)Talker.Type.Shout, userInfo, chatMessage);
         }
     }
 }

@@ -15,10 +15,10 @@ namespace UltimateServerControl.Core.Commands.Player
                 {
                     var playerInfo =
                         "\n" + peer.m_playerName + " (" +
-                        "Position: " + ((int)peer.m_refPos.x).ToString() + " " + ((int)peer.m_refPos.y).ToString() + " " + ((int)peer.m_refPos.z).ToString() +
-                        "  Health: " + ((int)zdo.GetFloat("health")).ToString() + "/" + ((int)zdo.GetFloat("max_health")).ToString() +
+                        "Position: " + (int)peer.m_refPos.x + " " + (int)peer.m_refPos.y + " " + (int)peer.m_refPos.z +
+                        "  Health: " + (int)zdo.GetFloat("health") + "/" + (int)zdo.GetFloat("max_health") +
                         "  SteamID: " + peer.m_socket.GetHostName() +
-                        " CreatorID: " + zdo.GetLong("playerID", 0L).ToString() + ")";
+                        " CreatorID: " + zdo.GetLong("playerID", 0L) + ")";
                     list.Add(playerInfo);
                 }
             }
